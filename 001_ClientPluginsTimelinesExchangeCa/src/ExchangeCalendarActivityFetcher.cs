@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Common.Servers.Repositories;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Plugins.Tags;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Time;
+using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Plugins;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+	public class ExchangeCalendarActivityFetcher : IActivityFetcher
+	{
+		private readonly ITimelineEntityFactory timelineEntityFactory;
+		private readonly Office365Credentials credentials;
+		private readonly Office365CalendarService office365CalenderService;
+		private readonly IPE iIpe;
+		private readonly GlobalAppSettings globalAppSettings;
+
+		public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+		{
+			this.timelineEntityFactory = timelineEntityFactory;
+			this.credentials = credentials;
+			this.office365CalenderService = office365CalenderService;
+			this.iIpe = iIpe;
+			this.globalAppSettings = globalAppSettings;
+		}
+
+		public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
+		{
+			if (!credentials.IsConnected)
+			{
+				yield break;
+			}
+			ExchangeCalendarTimeline exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+			DayStartShift dayStartShift = globalAppSettings.GetDayStartShift();
+			DateTime lastApplicationStartTime = globalAppSettings.GetLastApplicationStartTime();
+			TimeSpan item = dayStartShift.timeOfDay;
+			DateTime value = lastApplicationStartTime.AddDays(startDate) + item;
+			var end = lastApplicationStartTime.AddDays(endDate) + item;
+			var list = new List<Office365CalendarItem>(office365CalenderService.GetCalendarItems(credentials, exchangeCalendarTimeline.CalendarFolderId, value, end, updateLastActivityTime: false));
+			DateTime t = DateTime.MinValue;
+			Group group = null;
+			Activity activity = null;
+			foreach (Office365CalendarItem item2 in list)
+			{
+				DateTime dateTime = TimeHelper.ConvertLocalToDb(item2.Start);
+				int num = (int)item2.End.DayOfWeek;
+				if (num == 0)
+				{
+					num = 7;
+				}
+				if (dateTime - item >= t.AddDays(1.0))
+				{
+					yield return activity;
+					yield return group;
+					group = timelineEntityFactory.Create<Group>(timeline);
+					group.StartTime = Activity.IncludeShiftDelta(dateTime.Date, dayStartShift);
+					group.First = true;
+					group.ColorTag = Group.Colors.Pink.ToString();
+					if (!item2.IsTransparent)
+					{
+						group.Description = item2.Subject;
+					}
+					if (exchangeCalendarTimeline.ReportAllocated && item2.IsAllDayEvent)
+					{
+						activity = timelineEntityFactory.Create<Activity>(timeline);
+						activity.StartTime = dateTime;
+						activity.EndTime = dateTime.AddDays(num);
+						if (!item2.IsTransparent)
+						{
+							activity.Description = item2.Subject;
+						}
+						if (globalAppSettings.IsPluginDebuggingEnabled)
+						{
+							TagSet set = TagSet.FromWords(activity.Words);
+							set.Add("deb:active_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+							set.Add("deb:alloc_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+							activity.Words = set.ToString();
+						}
+					}
+				}
+				else
+				{
+					if (!(item2.End > t))
+					{
+						continue;
+					}
+					if (item2.End <= group.StartTime.AddDays(1.0))
+					{
+						yield return activity;
+						activity = timelineEntityFactory.Create<Activity>(timeline);
+						activity.StartTime = t;
+						activity.EndTime = item2.End;
+						if (!item2.IsTransparent)
+						{
+							activity.Description = item2.Subject;
+						}
+						if (globalAppSettings.IsPluginDebuggingEnabled)
+						{
+							TagSet set2 = TagSet.FromWords(activity.Words);
+							set2.Add("deb:active_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+							set2.Add("deb:alloc_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+							activity.Words = set2.ToString();
+						}
+					}
+					if (!(dateTime < group.StartTime.AddDays(1.0)))
+					{
+						continue;
+					}
+					Group group2 = timelineEntityFactory.Create<Group>(timeline);
+					group2.StartTime = Activity.IncludeShiftDelta(dateTime.Date, dayStartShift);
+					group2.ColorTag = Group.Colors.Pink.ToString();
+					if (!item2.IsTransparent)
+					{
+						group2.Description = item2.Subject;
+					}
+					if (item2.End > group2.StartTime.AddDays(1.0))
+					{
+						yield return group;
+						group = group2;
+						if (exchangeCalendarTimeline.ReportAllocated && item2.IsAllDayEvent)
+						{
+							activity = timelineEntityFactory.Create<Activity>(timeline);
+							activity.StartTime = group2.StartTime.AddDays(1.0);
+							activity.EndTime = dateTime.AddDays(num);
+							if (!item2.IsTransparent)
+							{
+								activity.Description = item2.Subject;
+							}
+							if (globalAppSettings.IsPluginDebuggingEnabled)
+							{
+								TagSet set3 = TagSet.FromWords(activity.Words);
+								set3.Add("deb:active_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+								set3.Add("deb:alloc_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+								activity.Words = set3.ToString();
+							}
+						}
+					}
+				}
+				t = item2.End;
+			}
+			yield return activity;
+			yield return group;
+		}
+	}
+}

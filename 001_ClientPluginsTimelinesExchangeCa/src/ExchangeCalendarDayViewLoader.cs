@@ -1,0 +1,84 @@
+using Oblatix.ManicTime.Client.Views.DayView;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Common.Servers.Repositories;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Helpers;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Plugins.Tags;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Plugins.Folders;
+using Oblatix.ManicTime.Shared.Time;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+	public class ExchangeCalendarDayViewLoader : IDayViewLoader
+	{
+		private readonly ITimelineEntityFactory timelineEntityFactory;
+		private readonly Office365Credentials credentials;
+		private readonly Office365CalendarService office365CalenderService;
+		private readonly IPE iIpe;
+		private readonly GlobalAppSettings globalAppSettings;
+
+		public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+		{
+			this.timelineEntityFactory = timelineEntityFactory;
+			this.credentials = credentials;
+			this.office365CalenderService = office365CalenderService;
+			this.iIpe = iIpe;
+			this.globalAppSettings = globalAppSettings;
+		}
+
+		public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime, Action<Dictionary<Timeline,DayViewLoadResult>, Exception> onLoadComplete)
+		{
+			ThreadHelper.QueueUserWorkItem(delegate
+			{
+				try
+				{
+					if (!credentials.IsConnected)
+					{
+						onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), null);
+						return;
+					}
+					var source = timelinesWithTimestamps.Keys.ToDictionary((Timeline timeline) => timeline, delegate(Timeline timeline)
+					{
+						ExchangeCalendarTimeline exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+						IEnumerable<Office365CalendarItem> calendarItems = office365CalenderService.GetCalendarItems(credentials, exchangeCalendarTimeline.CalendarFolderId, fromLocalTime, toLocalTime, updateLastActivityTime: false);
+						Group group = timelineEntityFactory.Create<Group>(timeline);
+						List<Activity> list = new List<Activity>();
+						foreach (Office365CalendarItem item in calendarItems)
+						{
+							if ((!exchangeCalendarTimeline.ReportAllocated || !item.IsAllDayEvent) && !(item.Start > toLocalTime))
+							{
+								Activity activity = timelineEntityFactory.Create<Activity>(timeline);
+								activity.StartTime = TimeHelper.ConvertLocalToDb(item.Start);
+								if (item.ColorTag != null)
+								{
+									activity.ColorTag = item.ColorTag;
+								}
+								activity.EndTime = TimeHelper.ConvertLocalToDb(item.End);
+								if (!item.IsTransparent)
+								{
+									activity.Description = item.Subject;
+								}
+								list.Add(activity);
+							}
+						}
+						Activity[] array = list.ToArray();
+						Folder[] subFolders = new Folder[0];
+						return new DayViewLoadResult(array, subFolders, null);
+					});
+					onLoadComplete(source, null);
+				}
+				catch (Exception obj)
+				{
+					onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), obj);
+				}
+			});
+		}
+	}
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public class GoogleCalendarImporter
+    {
+        private readonly GoogleCalendarService _googleCalendarService;
+        private readonly GlobalAppSettings _globalAppSettings;
+
+        public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings)
+        {
+            _googleCalendarService = googleCalendarService;
+            _globalAppSettings = globalAppSettings;
+        }
+
+        public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
+        {
+            return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
+                .SelectMany(a =>
+                {
+                    var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+                    var group = createGroup();
+                    group.DisplayName = a.Title;
+                    group.DisplayKey = group.DisplayName;
+                    group.Color = a.Color;
+                    group.SourceId = a.Id;
+                    return a.CalendarEvents.Where(a => !a.IsAllDay && a.StartTime.FromUnshiftedDateTime() >= from.AsStartDate(dayStartShift) && a.EndTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift)).Select(calendarEvent =>
+                        {
+                            var activity = createActivity();
+                            activity.SourceId = calendarEvent.Id;
+                            activity.DisplayName = calendarEvent.Summary + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : $" ({calendarEvent.Location})");
+                            activity.AdditionalData = calendarEvent.Description;
+                            activity.IsActive = true;
+                            activity.Group = group;
+                            if (!calendarEvent.IsAllDay)
+                            {
+                                activity.StartTime = from > calendarEvent.StartTime ? from : calendarEvent.StartTime;
+                                activity.EndTime = to < calendarEvent.EndTime ? to : calendarEvent.EndTime;
+                            }
+                            else
+                            {
+                                activity.StartTime = from;
+                                activity.EndTime = to;
+                            }
+                            return activity;
+                        });
+                }).ToArray();
+        }
+    }
+}

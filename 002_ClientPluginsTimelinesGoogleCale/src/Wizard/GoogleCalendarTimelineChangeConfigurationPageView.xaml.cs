@@ -1,0 +1,20 @@
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Deprecated;
+using WpfSourceCommon.Views;
+using WpfSourceCommon.Views.Messages;
+
+namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
+
+/// <summary>
+///     Interaction logic for GoogleCalendarTimelineChangeConfigurationPageView.xaml
+/// </summary>
+public partial class GoogleCalendarTimelineChangeConfigurationPageView : IWizardPageView
+{
+    public GoogleCalendarTimelineChangeConfigurationPageView()
+    {
+        InitializeComponent();
+    }
+
+    public string TimelineId { get; set; }
+}

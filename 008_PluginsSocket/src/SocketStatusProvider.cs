@@ -1,0 +1,9 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.Socket
+{
+    public class SocketStatusProvider : IApplicationStatusProvider
+    {
+        public ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle) => DocumentSocketServer.IsPrivate(process.ProcessName, process.ProcessId) ? ApplicationStatus.Editing : ApplicationStatus.Viewing;
+    }
+}
