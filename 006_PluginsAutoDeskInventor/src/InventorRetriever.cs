@@ -18,6 +18,8 @@ public class InventorRetriever : DocumentRetreiverBase
         return string.Equals(application.ProcessName, "Inventor", StringComparison.InvariantCultureIgnoreCase);
     }
 
+    protected override DocumentInfo GetProcessDocument(ApplicationInfo application) => GetDocumentFromInventor();
+
     private DocumentInfo GetDocumentFromInventor()
     {
         DocumentInfo returnValue = null;

@@ -15,7 +15,7 @@ namespace Plugins.Socket
             switch (document!.ProcessId)
             {
                 case null:
-                    DocumentSocketServer.DocumentCacheByProcessName[document.ProcessName!.ToLower()] = document;
+                    DocumentSocketServer.DocumentCacheByProcessName[DocumentSocketServer._mapProcessNames.GetValueOrDefault(document.ProcessName!.ToLower()) ?? document.ProcessName!.ToLower()] = document;
                     break;
 
                 default:
