@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
             this.translator = translator;
 
-            const string sourceTypeName = nameof(OutlookCalendarLoaderPlugin);
+            const string sourceTypeName = SourceTypeName;
 
             var timelineType = new TimelineType(pluginContext.Spec, sourceTypeName, () => translator.GetTranslation(NameTranslationKey)).WithAllowMultipleInstances(false);
             timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(sourceTypeName, () => new OutlookCalendarTimeline(timelineType, sourceTypeName, "ManicTime/OutlookCalendar", timeline => timeline.TimelineType.GetDefaultDisplayName()));

@@ -182,8 +182,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     return false;
                 if (State.EditedTimeline == null)
                 {
-                    calendarTimeline = (OutlookCalendarTimeline)m_timelineFactory.Create("OutlookCalendarTimeline", "OutlookCalendarTimeline");
-                    calendarTimeline.SourceTypeName = "OutlookCalendarTimeline";
+                    calendarTimeline = (OutlookCalendarTimeline)m_timelineFactory.Create(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.SourceTypeName);
+                    calendarTimeline.SourceTypeName = OutlookCalendarLoaderPlugin.SourceTypeName;
                 }
                 else
                     calendarTimeline = (OutlookCalendarTimeline)State.EditedTimeline;
