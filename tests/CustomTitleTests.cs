@@ -36,7 +36,6 @@ public class CustomTitleTests(HostFixture fixture)
     public async Task The_local_rules_file_is_read_and_reloaded_when_it_changes()
     {
         var rulesFile = Path.Combine(fixture.Home, "local", "Plugins.CustomTitle", "CustomTitlePlugin.txt");
-        Directory.CreateDirectory(Path.GetDirectoryName(rulesFile)!);
 
         File.WriteAllText(rulesFile, "notepad\t^(.+) - Notepad$\n");
         Assert.Equal("document\tFilePath\tnotes.txt\tnotes.txt\t", await TrackUntil("notes.txt - Notepad", "notes.txt"));

@@ -12,11 +12,13 @@ namespace Tests;
 [Collection("host")]
 public class SocketTests(HostFixture fixture)
 {
-    // The connection stays open, as a browser extension's does.
+    // The connection stays open, as a browser extension's does. websocket-sharp on .NET loses a message that
+    // arrives while it still opens the session (it hands it on with BeginInvoke), so the message waits a moment.
     async Task<ClientWebSocket> Send(string message)
     {
         var client = new ClientWebSocket();
         await client.ConnectAsync(new Uri($"ws://127.0.0.1:{fixture.SocketPort}/"), CancellationToken.None);
+        await Task.Delay(200);
         await client.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None);
         return client;
     }

@@ -11,7 +11,7 @@ using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
-    public class GoogleCalendarDayViewLoader : IDayViewLoader
+    public partial class GoogleCalendarDayViewLoader : IDayViewLoader
     {
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly GoogleCalendarImporter _googleCalendarImporter;

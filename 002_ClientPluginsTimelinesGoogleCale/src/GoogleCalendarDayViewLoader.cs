@@ -8,7 +8,7 @@ using Finkit.ManicTime.Client.Plugins;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
-    public class GoogleCalendarDayViewLoader : IDayViewLoader
+    public partial class GoogleCalendarDayViewLoader : IDayViewLoader
     {
         public void Load(int date)
         {

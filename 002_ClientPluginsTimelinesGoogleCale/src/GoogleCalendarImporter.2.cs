@@ -9,12 +9,12 @@ using Finkit.ManicTime.Shared.DayStartShifting;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
-    public class GoogleCalendarImporter
+    public partial class GoogleCalendarImporter
     {
         private readonly GoogleCalendarService _googleCalendarService;
         private readonly GlobalAppSettings _globalAppSettings;
 
-        public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings)
+        public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings) : this(globalAppSettings)
         {
             _googleCalendarService = googleCalendarService;
             _globalAppSettings = globalAppSettings;

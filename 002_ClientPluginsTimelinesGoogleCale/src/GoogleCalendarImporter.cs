@@ -15,7 +15,7 @@ using Finkit.ManicTime.Shared.DayStartShifting;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
-public class GoogleCalendarImporter(GlobalAppSettings globalAppSettings)
+public partial class GoogleCalendarImporter(GlobalAppSettings globalAppSettings)
 {
     public Activity[] GetEvents(
         string timelineKey,

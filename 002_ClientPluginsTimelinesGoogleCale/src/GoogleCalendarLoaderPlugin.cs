@@ -1,7 +1,5 @@
 using Finkit.ManicTime.Client.ActivityTimelines;
-using Finkit.ManicTime.Client.Interval;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Client.Views.ContextMenus;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins;
@@ -32,12 +30,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             IServiceRegistry serviceRegistry)
         {
             var googleCalendarService = new GoogleCalendarService(pluginContext.ContentDir);
-            var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
-
             var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(NameTranslationKey)).WithAllowMultipleInstances();
 
             serviceRegistry.RegisterInstance(googleCalendarService);
             serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
+            var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
 
             sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation("ManicTime.Plugin.GoogleCalendar.Name"), 1)
                 .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
@@ -48,7 +45,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, dayViewLoader);
             sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, objectBuilder.Build<GoogleCalendarActivityFetcher>());
 
-            timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType));
+            timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType, TimelineTypeName, TimelineTypeName, timeline => timeline.TimelineType.GetDefaultDisplayName()));
             timelineTypeRegistry.RegisterTimeline(timelineType);
             timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName, () => new SingleGroupActivity());
         }

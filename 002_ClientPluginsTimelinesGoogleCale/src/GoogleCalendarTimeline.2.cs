@@ -3,7 +3,7 @@ using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
-public class GoogleCalendarTimeline : Timeline
+public partial class GoogleCalendarTimeline : Timeline
 {
 	public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
 		: base(timelineType, typeName, genericTypeName, getDefaultDisplayName)

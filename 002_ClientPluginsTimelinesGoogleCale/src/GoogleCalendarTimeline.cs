@@ -14,8 +14,10 @@ using System.ComponentModel;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
-    public class GoogleCalendarTimeline : Timeline, ITimelineWithLogin
+    public partial class GoogleCalendarTimeline : Timeline, ITimelineWithLogin
     {
+        public new const string PluginKey = GoogleCalendarLoaderPlugin.TimelineTypeName;
+
         public GoogleCalendarTimeline(ITimelineServices timelineServices) : base(timelineServices)
         {
         }
@@ -23,10 +25,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         [Description("ManicTimeGoogleCalendarPluginAccount")]
         [DefaultValue("")]
         public string Account { get; set; }
-
-        [Description("ManicTimeGoogleCalendarPluginCalendarsToShow")]
-        [DefaultValue("")]
-        public string CalendarsToShow { get; set; }
 
         [Description("ManicTimeGoogleCalendarPluginRefreshToken")]
         [DefaultValue("")]

@@ -251,12 +251,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (userCredential == null)
                     return false;
 
-                editedTimeline = (GoogleCalendarTimeline)timelineFactory.Create(nameof(GoogleCalendarTimeline), HelpTopics.Default);
+                editedTimeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, HelpTopics.Default);
 
                 editedTimeline.TimelineKey = timelineKey;
                 editedTimeline.SourceAddress = "";
 
-                editedTimeline.SourceTypeName = nameof(GoogleCalendarTimeline);
+                editedTimeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
             }
             else
             {

@@ -10,10 +10,10 @@ public class GoogleCalendarListItem
     {
         Id = entry.Id;
         Name = entry.Summary;
-        Selected = isSelected;
+        IsChecked = isSelected;
     }
 
-    public bool? Selected { get; set; }
+    public bool IsChecked { get; set; }
     public string Name { get; set; }
     public string Id { get; set; }
 }

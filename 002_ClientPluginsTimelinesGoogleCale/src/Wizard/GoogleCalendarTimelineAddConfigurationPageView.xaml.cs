@@ -1,10 +1,6 @@
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Localization;
-using Finkit.ManicTime.Plugins.CalendarGroup;
 using Finkit.ManicTime.Shared;
-using Finkit.ManicTime.Shared.Deprecated;
 using WpfSourceCommon.Views;
-using WpfSourceCommon.Views.Messages;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
 

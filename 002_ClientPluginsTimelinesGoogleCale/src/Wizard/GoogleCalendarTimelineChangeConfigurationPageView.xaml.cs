@@ -1,8 +1,6 @@
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Shared;
-using Finkit.ManicTime.Shared.Deprecated;
 using WpfSourceCommon.Views;
-using WpfSourceCommon.Views.Messages;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
 

@@ -1,4 +1,3 @@
-using Finkit.ManicTime.Plugins.CalendarGroup;
 using WpfSourceCommon.Views;
 
 namespace ClientPlugins.Timelines.GoogleCalendar.Wizard;
