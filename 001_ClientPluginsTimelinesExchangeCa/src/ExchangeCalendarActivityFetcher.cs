@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Plugins.Tags;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Time;
-using Oblatix.ManicTime.Client.Plugins;
-using Oblatix.ManicTime.Plugins;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Tags;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Time;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Plugins;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -32,17 +32,20 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 		public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
 		{
+			ExchangeCalendarTimeline exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+			if (!credentials.IsConnected && exchangeCalendarTimeline.AccessToken != null)
+			{
+				credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+			}
 			if (!credentials.IsConnected)
 			{
 				yield break;
 			}
-			ExchangeCalendarTimeline exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
 			DayStartShift dayStartShift = globalAppSettings.GetDayStartShift();
-			DateTime lastApplicationStartTime = globalAppSettings.GetLastApplicationStartTime();
 			TimeSpan item = dayStartShift.timeOfDay;
-			DateTime value = lastApplicationStartTime.AddDays(startDate) + item;
-			var end = lastApplicationStartTime.AddDays(endDate) + item;
-			var list = new List<Office365CalendarItem>(office365CalenderService.GetCalendarItems(credentials, exchangeCalendarTimeline.CalendarFolderId, value, end, updateLastActivityTime: false));
+			DateTime value = startDate.AsStartDateTime(item);
+			var end = (endDate + 1).AsStartDateTime(item);
+			var list = new List<Office365CalendarItem>(office365CalenderService.GetCalendarItems(value, end, exchangeCalendarTimeline).Result);
 			DateTime t = DateTime.MinValue;
 			Group group = null;
 			Activity activity = null;

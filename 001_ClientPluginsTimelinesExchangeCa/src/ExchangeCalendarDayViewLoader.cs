@@ -1,18 +1,17 @@
-using Oblatix.ManicTime.Client.Views.DayView;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Servers.Repositories;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Plugins.Tags;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Tags;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Oblatix.ManicTime.Plugins.Timelines;
-using Oblatix.ManicTime.Plugins.Folders;
-using Oblatix.ManicTime.Shared.Time;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins.Folders;
+using Finkit.ManicTime.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -39,6 +38,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			{
 				try
 				{
+					foreach (ExchangeCalendarTimeline timeline in timelinesWithTimestamps.Keys)
+					{
+						if (!credentials.IsConnected && timeline.AccessToken != null)
+						{
+							credentials.SetGlobalCredentialsFromTimelineOptions(timeline);
+						}
+					}
 					if (!credentials.IsConnected)
 					{
 						onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), null);
@@ -47,7 +53,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 					var source = timelinesWithTimestamps.Keys.ToDictionary((Timeline timeline) => timeline, delegate(Timeline timeline)
 					{
 						ExchangeCalendarTimeline exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
-						IEnumerable<Office365CalendarItem> calendarItems = office365CalenderService.GetCalendarItems(credentials, exchangeCalendarTimeline.CalendarFolderId, fromLocalTime, toLocalTime, updateLastActivityTime: false);
+						IEnumerable<Office365CalendarItem> calendarItems = office365CalenderService.GetCalendarItems(fromLocalTime, toLocalTime, exchangeCalendarTimeline).Result;
 						Group group = timelineEntityFactory.Create<Group>(timeline);
 						List<Activity> list = new List<Activity>();
 						foreach (Office365CalendarItem item in calendarItems)

@@ -16,7 +16,7 @@ public static class ExchangeCalendarImporter
 	{
 		if (timeline.Properties.TryGetValue("Login", out object value) && timeline.Properties.TryGetValue("EncryptedPassword", out object value2))
 		{
-			return GetActivities(getNewActivity, getNewGroup, ExchangeCalendarService.GetCalendarItems((string)value2, decryptPassword((string)value), from, to).ToArray(), from, to, dayStartShift);
+			return GetActivities(getNewActivity, getNewGroup, ExchangeCalendarService.GetCalendarItems((string)value, decryptPassword((string)value2), from, to).ToArray(), from, to, dayStartShift);
 		}
 		if (timeline.AccessToken != null)
 		{

@@ -78,6 +78,18 @@ public class ExchangeCalendarTimeline : Timeline
 		}
 	}
 
+	public bool ReportAllocated
+	{
+		get
+		{
+			return base.GetPropertyValueOrDefault<bool>("ReportAllocated");
+		}
+		set
+		{
+			base.Properties["ReportAllocated"] = value;
+		}
+	}
+
 	public ExchangeCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName)
 		: base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
 	{

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Finkit.ManicTime.Shared.Filters;
 using Finkit.ManicTime.Shared.Logging;
 using Microsoft.Identity.Client;
 

@@ -35,7 +35,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 if (_globCredentials.SerializedTokenCache == null)
                     await _authentication.AuthenticateAsync().ConfigureAwait(false);
                 else
-                    await _authentication.RefreshTokenSilentlyAsync().ConfigureAwait(false);
+                    await _authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
 
                 if (timeline != null) 
                     SaveToken(timeline);
@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 client.DefaultRequestHeaders.Authorization = authHeader;
                 client.DefaultRequestHeaders.Add("X-TimePort-Client", "ManicTime-5");
-                var response = await client.GetAsync($"https://graph.microsoft.com/v1.0/me/calendar/calendarView?startDateTime={from:o}&endDateTime={to:o}").ConfigureAwait(false);           
+                var response = await client.GetAsync($"{Office365Constants.GraphApiUrl}me/calendar/calendarView?startDateTime={from:o}&endDateTime={to:o}").ConfigureAwait(false);           
                 var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {

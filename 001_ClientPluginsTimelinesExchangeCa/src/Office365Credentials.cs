@@ -18,6 +18,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         internal string Email { get; private set; }
 
+        public bool IsConnected => !string.IsNullOrEmpty(AccessToken);
+
         // Required to temporarily store the token cache (including access token).
         internal byte[] SerializedTokenCache { get; private set; }
 

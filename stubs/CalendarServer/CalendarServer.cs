@@ -74,7 +74,7 @@ public static class CalendarServer
             var login = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{ews?["login"]}:{ews?["password"]}"));
             if (ews == null || context.Request.Headers.Authorization.ToString() != "Basic " + login)
                 return Results.Unauthorized();
-            var view = XDocument.Load(context.Request.Body).Descendants(Messages + "CalendarView").Single();
+            var view = (await XDocument.LoadAsync(context.Request.Body, LoadOptions.None, context.RequestAborted)).Descendants(Messages + "CalendarView").Single();
             var items = Overlapping(ews["items"]?.AsArray() ?? [], (item, field) => DateTimeOffset.Parse(item[field]!.GetValue<string>()),
                 DateTimeOffset.Parse(view.Attribute("StartDate")!.Value), DateTimeOffset.Parse(view.Attribute("EndDate")!.Value));
             var response = new XElement(Soap + "Envelope", new XElement(Soap + "Body",

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -8,7 +9,6 @@ using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Core;
 using Finkit.ManicTime.Common.Localization;
-using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
@@ -17,7 +17,6 @@ using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
-using Finkit.ManicTime.Shared.Uris;
 using Newtonsoft.Json;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
@@ -184,6 +183,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
                 if (IsAuthSuccess)
                 {
+                    SaveTimeline();
                     return true;
                 }
                 else
@@ -192,6 +192,24 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                     return false;
                 }
             }));
+        }
+
+        private void SaveTimeline()
+        {
+            var timeline = (ExchangeCalendarTimeline)(this.State.EditedTimeline
+                ?? timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.SourceTypeName));
+            timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
+            timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Timelines_ExchangeCalendar_ExchangeTimelineName"];
+            timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+            timeline.AccessToken = credentials.AccessToken;
+            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(credentials.ValidUntilUtc);
+            timeline.SerializedTokenCache = credentials.SerializedTokenCache.Select(c => (int)c).ToArray();
+            timeline.SerializedTokenCacheFormat = credentials.SerializedTokenCacheFormat;
+
+            if (this.State.EditedTimeline == null)
+                this.State.AddTimeline(timeline);
+            else
+                this.State.UpdateTimeline(timeline);
         }
 
         public override WizardModel<TimelineEditorWizardState> GetNextPage()
