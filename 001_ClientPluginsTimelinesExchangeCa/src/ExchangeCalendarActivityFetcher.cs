@@ -33,10 +33,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData)
 		{
 			ExchangeCalendarTimeline exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
-			if (!credentials.IsConnected && exchangeCalendarTimeline.AccessToken != null)
-			{
-				credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
-			}
+			credentials.ConnectFromTimeline(exchangeCalendarTimeline);
 			if (!credentials.IsConnected)
 			{
 				yield break;

@@ -40,10 +40,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				{
 					foreach (ExchangeCalendarTimeline timeline in timelinesWithTimestamps.Keys)
 					{
-						if (!credentials.IsConnected && timeline.AccessToken != null)
-						{
-							credentials.SetGlobalCredentialsFromTimelineOptions(timeline);
-						}
+						credentials.ConnectFromTimeline(timeline);
 					}
 					if (!credentials.IsConnected)
 					{

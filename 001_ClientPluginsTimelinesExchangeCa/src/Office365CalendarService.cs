@@ -60,10 +60,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private void SaveToken(ExchangeCalendarTimeline timeline)
         {
-            timeline.AccessToken = _globCredentials.AccessToken;
-            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_globCredentials.ValidUntilUtc);
-            timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(c => (int)c).ToArray(); 
-            timeline.SerializedTokenCacheFormat = _globCredentials.SerializedTokenCacheFormat;
+            _globCredentials.SaveToTimelineOptions(timeline);
             timeline.Timestamp = _timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result.Timestamp;
         }
     }

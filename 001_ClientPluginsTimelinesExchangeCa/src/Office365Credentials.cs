@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Finkit.ManicTime.Shared.Helpers;
 using Microsoft.Identity.Client;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
@@ -69,6 +70,26 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             AccessToken = timeline.AccessToken;
             SerializedTokenCache = timeline.SerializedTokenCache.Select(a => (byte)a).ToArray();
             SerializedTokenCacheFormat = timeline.SerializedTokenCacheFormat;
+        }
+
+        /// <summary>
+        /// Takes the credentials from a timeline that holds a saved token, unless already connected.
+        /// </summary>
+        public void ConnectFromTimeline(ExchangeCalendarTimeline timeline)
+        {
+            if (!IsConnected && timeline.AccessToken != null)
+                SetGlobalCredentialsFromTimelineOptions(timeline);
+        }
+
+        /// <summary>
+        /// Stores the credentials in <see cref="ExchangeCalendarTimeline"/>, as <see cref="SetGlobalCredentialsFromTimelineOptions"/> reads them.
+        /// </summary>
+        internal void SaveToTimelineOptions(ExchangeCalendarTimeline timeline)
+        {
+            timeline.AccessToken = AccessToken;
+            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(ValidUntilUtc);
+            timeline.SerializedTokenCache = SerializedTokenCache.Select(c => (int)c).ToArray();
+            timeline.SerializedTokenCacheFormat = SerializedTokenCacheFormat;
         }
     }
 }

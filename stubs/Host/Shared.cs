@@ -47,7 +47,9 @@ namespace Finkit.ManicTime.Shared.Logging
 {
     public static class ApplicationLog
     {
-        public static void WriteError(Exception ex) => Console.Error.WriteLine($"error: {ex.GetType().Name}: {ex.Message.Split('\n')[0].Trim()}");
+        public static void WriteError(Exception ex) => Console.Error.WriteLine($"error: {Describe(ex)}");
+
+        public static string Describe(Exception ex) => $"{ex.GetType().Name}: {ex.Message.Split('\n')[0].Trim()}";
     }
 }
 

@@ -129,7 +129,7 @@ public class PluginHost
         }
         catch (Exception ex)
         {
-            lines.Add($"fetcher error\t{Describe(ex)}");
+            lines.Add($"fetcher error\t{ApplicationLog.Describe(ex)}");
         }
 
         var shift = (TimeSpan)Container.GetInstance<GlobalAppSettings>().GetDayStartShift();
@@ -142,7 +142,7 @@ public class PluginHost
         if (!loaded.Task.Wait(TimeSpan.FromMinutes(2)))
             lines.Add("day view error\tno answer");
         else if (loaded.Task.Result.Item2 != null)
-            lines.Add($"day view error\t{Describe(loaded.Task.Result.Item2)}");
+            lines.Add($"day view error\t{ApplicationLog.Describe(loaded.Task.Result.Item2)}");
         else
             lines.AddRange((loaded.Task.Result.Item1[timeline]?.Activities ?? []).Select(activity => Format("day view", activity)));
 
@@ -153,8 +153,6 @@ public class PluginHost
 
     static string Format(string source, Activity activity) =>
         $"{source}\t{(activity is Group ? "group" : "activity")}\t{activity.StartTime:yyyy-MM-dd HH:mm}\t{activity.EndTime:yyyy-MM-dd HH:mm}\t{activity.DisplayName ?? activity.Description}\t{activity.Group?.DisplayName}";
-
-    static string Describe(Exception ex) => $"{ex.GetType().Name}: {ex.Message.Split('\n')[0].Trim()}";
 
     class PE : IPE
     {

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -201,10 +200,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
             timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Timelines_ExchangeCalendar_ExchangeTimelineName"];
             timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
-            timeline.AccessToken = credentials.AccessToken;
-            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(credentials.ValidUntilUtc);
-            timeline.SerializedTokenCache = credentials.SerializedTokenCache.Select(c => (int)c).ToArray();
-            timeline.SerializedTokenCacheFormat = credentials.SerializedTokenCacheFormat;
+            credentials.SaveToTimelineOptions(timeline);
 
             if (this.State.EditedTimeline == null)
                 this.State.AddTimeline(timeline);
