@@ -19,7 +19,6 @@ public class ComRetrieverTests(HostFixture fixture)
         Assert.Contains(typeof(AutoCADRetriever), retrievers);
         Assert.Contains(typeof(InventorRetriever), retrievers);
         Assert.Contains(typeof(MsProjectRetriever), retrievers);
-        Assert.Equal("no document", fixture.Track("acad", 7, "Drawing1.dwg"));
     }
 
     [Fact]

@@ -9,5 +9,5 @@ public static class Constants
 	/// </summary>
 	public static string ApplicationId => Environment.GetEnvironmentVariable("OFFICE365_CLIENT_ID") ?? "";
 
-	public const string RedirectUri = "https://login.microsoftonline.com/common/oauth2/nativeclient";
+	public const string RedirectUri = "http://localhost";
 }

@@ -48,8 +48,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public class DateTimeTimeZone
         {
             public DateTime dateTime { get; set; }
-
-            public string timeZone { get; set; }
         }
 
         public class EventLocation

@@ -28,8 +28,6 @@ namespace Google.Apis.Calendar.v3
         public override string Name => "calendar";
         public override string BaseUri => BaseUriOverride ?? "https://www.googleapis.com/calendar/v3/";
         public override string BasePath => "calendar/v3/";
-        public override string BatchUri => BaseUri + "batch";
-        public override string BatchPath => "batch/calendar/v3";
         public override IList<string> Features => Array.Empty<string>();
     }
 
@@ -68,8 +66,7 @@ namespace Google.Apis.Calendar.v3
 
             public enum OrderByEnum
             {
-                [StringValue("startTime")] StartTime,
-                [StringValue("updated")] Updated
+                [StringValue("startTime")] StartTime
             }
 
             [RequestParameter("calendarId", RequestParameterType.Path)]

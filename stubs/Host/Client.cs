@@ -20,7 +20,6 @@ namespace Finkit.ManicTime.Client.Plugins
 
     public enum TimelinePresentationType
     {
-        Activities,
         ActivityGroups
     }
 
@@ -163,7 +162,6 @@ namespace Finkit.ManicTime.Client.Views
 {
     public enum MessageButtons
     {
-        Ok,
         Cancel
     }
 

@@ -129,9 +129,7 @@ namespace Finkit.ManicTime.Plugins.Groups
     {
         public enum Colors
         {
-            Pink,
-            Blue,
-            Green
+            Pink
         }
 
         public new int Color { get; set; }

@@ -12,15 +12,12 @@ namespace JumpList.Automatic
     {
         public AutomaticDestination(string sourceFile)
         {
-            SourceFile = sourceFile;
             RecentFiles = File.ReadAllLines(sourceFile)
                 .Select(line => line.Split('\t'))
                 .Where(fields => fields.Length == 2)
                 .Select(fields => new RecentFile(fields[1].Trim(), DateTime.Parse(fields[0], CultureInfo.InvariantCulture)))
                 .ToList();
         }
-
-        public string SourceFile { get; }
 
         public IReadOnlyList<RecentFile> RecentFiles { get; }
     }
