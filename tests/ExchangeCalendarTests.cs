@@ -26,12 +26,17 @@ public class ExchangeCalendarTests(HostFixture fixture)
     {
         var fetcher = fixture.Host.Registry.ActivityFetchers[ExchangeCalendarLoaderPluginConstants.SourceTypeName];
 
-        var entities = fetcher.Enumerate(Timeline(Token), December10.FromUnshiftedDateTime(), December11.FromUnshiftedDateTime(), null, false)
-            .Where(entity => entity != null).ToArray();
+        var entities = fetcher.Enumerate(Timeline(Token), December10.FromUnshiftedDateTime(), December11.FromUnshiftedDateTime(), null, false).ToArray();
+        var allocated = fetcher.Enumerate(Timeline([.. Token, "ReportAllocated=true"]), December11.FromUnshiftedDateTime(), December11.FromUnshiftedDateTime(), null, false);
 
-        // Day 10 holds Planning and the free Lunch, whose subject is hidden; day 11 starts with the call that crosses midnight.
-        Assert.Equal(["10 00:00 Planning", "11 00:00 Late call"], entities.OfType<Group>().Select(g => $"{g.StartTime:dd HH:mm} {g.Description}"));
+        // Day 10 holds Planning and the free Lunch, whose subject is hidden; day 11 starts with the all-day Offsite,
+        // and the call that crosses midnight starts a group of its own. Each entity is handed on once.
+        Assert.Equal(["10 00:00 Planning", "11 00:00 Offsite", "11 00:00 Late call"], entities.OfType<Group>().Select(g => $"{g.StartTime:dd HH:mm} {g.Description}"));
+        Assert.DoesNotContain(null, entities);
+        Assert.Equal(entities.Distinct(), entities);
         Assert.Contains(entities, a => a is not Group && a.EndTime == new DateTime(2026, 12, 10, 13, 0, 0) && a.Description == null);
+        // Allocated, the one-day Offsite (Friday to Saturday) lasts its day.
+        Assert.Contains(allocated, a => a is not Group && a.Description == "Offsite" && a.EndTime == December11.AddDays(1));
     }
 
     [Fact]
@@ -43,7 +48,7 @@ public class ExchangeCalendarTests(HostFixture fixture)
         Assert.Contains("day view\tactivity\t2026-12-10 09:00\t2026-12-10 10:00\tPlanning\t", shown);
         Assert.Contains("day view\tactivity\t2026-12-10 12:00\t2026-12-10 13:00\t\t", shown);
         Assert.Contains("day view\tactivity\t2026-12-11 00:00\t2026-12-12 00:00\tOffsite\t", shown);
-        Assert.DoesNotContain(allocated, line => line.Contains("Offsite"));
+        Assert.DoesNotContain(allocated, line => line.StartsWith("day view") && line.Contains("Offsite"));
     }
 
     [Fact]

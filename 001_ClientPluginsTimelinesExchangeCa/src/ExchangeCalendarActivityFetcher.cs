@@ -49,15 +49,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			foreach (Office365CalendarItem item2 in list)
 			{
 				DateTime dateTime = TimeHelper.ConvertLocalToDb(item2.Start);
-				int num = (int)item2.End.DayOfWeek;
-				if (num == 0)
+				double num = (item2.End - item2.Start).TotalDays;
+				if (group == null || dateTime >= group.StartTime.AddDays(1.0))
 				{
-					num = 7;
-				}
-				if (dateTime - item >= t.AddDays(1.0))
-				{
-					yield return activity;
-					yield return group;
+					if (activity != null) yield return activity;
+					if (group != null) yield return group;
+					activity = null;
 					group = timelineEntityFactory.Create<Group>(timeline);
 					group.StartTime = Activity.IncludeShiftDelta(dateTime.Date, dayStartShift);
 					group.First = true;
@@ -92,7 +89,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 					}
 					if (item2.End <= group.StartTime.AddDays(1.0))
 					{
-						yield return activity;
+						if (activity != null) yield return activity;
 						activity = timelineEntityFactory.Create<Activity>(timeline);
 						activity.StartTime = t;
 						activity.EndTime = item2.End;
@@ -144,8 +141,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				}
 				t = item2.End;
 			}
-			yield return activity;
-			yield return group;
+			if (activity != null) yield return activity;
+			if (group != null) yield return group;
 		}
 	}
 }

@@ -62,6 +62,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             catch (Exception ex)
             {
                 ApplicationLog.WriteError(ex);
+                throw;
             }
         }
 
