@@ -39,9 +39,12 @@ public class GoogleCalendarTests(HostFixture fixture)
             .Select(a => $"{a.StartTime:dd HH:mm}-{a.EndTime:HH:mm} {a.DisplayName} [{a.Group.DisplayName} {a.Group.Color}]")
             .ToArray();
 
+        // The night flight crosses midnight: each day shows its own part of it.
         Assert.Equal(
         [
             "11 14:00-15:00 Review [Work -7]",
+            "11 00:00-02:00 Night flight [Home -6]",
+            "10 22:00-00:00 Night flight [Home -6]",
             "10 17:00-18:00 Dentist [Home -6]",
             "10 09:00-09:30 Standup (Room 1) [Work -7]"
         ], activities);
@@ -69,6 +72,15 @@ public class GoogleCalendarTests(HostFixture fixture)
 
         Assert.Equal(["home", "other"], wizard.CalendarList.Where(calendar => calendar.IsChecked).Select(calendar => calendar.Id));
         Assert.Equal(4, wizard.CalendarList.Length);
+
+        // Without a valid token the list can't be read, and the wizard shows why.
+        var signedOut = (AddGoogleCalendarTimelineViewModel)fixture.Host.Registry.AddTimelineViewModelFactories[GoogleCalendarLoaderPlugin.SourceTypeName]();
+        signedOut.State.EditedTimeline = Timeline("no-token", """["home"]""");
+        signedOut.OnViewLoaded(false);
+        for (var attempt = 0; attempt < 50 && signedOut.Error == null; attempt++)
+            await Task.Delay(100);
+
+        Assert.Contains("Unauthorized", signedOut.Error?.Message);
     }
 
     [Fact]

@@ -25,13 +25,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
                 .SelectMany(a =>
                 {
-                    var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
                     var group = createGroup();
                     group.DisplayName = a.Title;
                     group.DisplayKey = group.DisplayName;
                     group.Color = a.Color;
                     group.SourceId = a.Id;
-                    return a.CalendarEvents.Where(a => !a.IsAllDay && a.StartTime.FromUnshiftedDateTime() >= from.AsStartDate(dayStartShift) && a.EndTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift)).Select(calendarEvent =>
+                    return a.CalendarEvents.Where(a => !a.IsAllDay && a.StartTime < to && a.EndTime > from).Select(calendarEvent =>
                         {
                             var activity = createActivity();
                             activity.SourceId = calendarEvent.Id;

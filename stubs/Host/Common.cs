@@ -23,11 +23,6 @@ namespace Finkit.ManicTime.Common
         public static DateTime Now() => DateTime.Now;
     }
 
-    public static class HelpTopics
-    {
-        public const string Default = "Default";
-    }
-
     public static class WebTopics
     {
         public const string HelpAddExchangeTimeline = "HelpAddExchangeTimeline";

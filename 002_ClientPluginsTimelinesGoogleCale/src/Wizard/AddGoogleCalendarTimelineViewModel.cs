@@ -152,7 +152,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["Google Calendar"] : State.EditedTimeline.DisplayName;
 
-                await ShowCalendarList();
+                try
+                {
+                    await ShowCalendarList();
+                }
+                catch (Exception error)
+                {
+                    Error = error;
+                }
             }
 
             AuthorizeCommand.CanExecute = isNewTimeline;
@@ -188,7 +195,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
             try
             {
-                await ShowCalendarList();
+                if (userCredential != null)
+                    await ShowCalendarList();
             }
             catch (Exception error)
             {
@@ -251,7 +259,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (userCredential == null)
                     return false;
 
-                editedTimeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, HelpTopics.Default);
+                editedTimeline = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, GoogleCalendarLoaderPlugin.SourceTypeName);
 
                 editedTimeline.TimelineKey = timelineKey;
                 editedTimeline.SourceAddress = "";
