@@ -180,6 +180,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         item = restrictItems!.GetType().InvokeMember("GetNext", System.Reflection.BindingFlags.InvokeMethod, null, restrictItems, null);
                     }
 
+                    Marshal.ReleaseComObject(restrictItems);
                     Marshal.ReleaseComObject(calItems);
                     Marshal.ReleaseComObject(cal);
                 }
@@ -238,7 +239,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     if (defaultItemType == 1)
                     {
                         var name = folder.Name;
-                        var id = folder.StoreId;
+                        var id = folder.EntryID;
 
                         calendarFolders.Add(new Timelines.OutlookCalendar.OutlookCalendarFolder
                         {
