@@ -58,7 +58,7 @@ public class SocketTests(HostFixture fixture)
         using var client = await Send("""{"ProcessName":"chrome","ProcessId":6001,"DocumentType":"File","Document":"/tmp/r.txt","Title":"R"}""");
         using var client2 = await Send("""{"ProcessName":"chrome","ProcessId":6002,"DocumentType":"Ticket","DocumentName":"T-1","DocumentGroup":"Project X"}""");
 
-        Assert.Equal("document\tFile\tr.txt\t/tmp/r.txt\tR", await TrackUntilFound("chrome", 6001));
+        Assert.Equal("document\tFile\t/tmp\t/tmp/r.txt\tR", await TrackUntilFound("chrome", 6001));
         Assert.Equal("document\tTicket\tProject X\tT-1\t", await TrackUntilFound("chrome", 6002));
     }
 
