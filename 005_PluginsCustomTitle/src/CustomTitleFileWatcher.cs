@@ -79,13 +79,16 @@ public class CustomTitleFileWatcher
 
     void watcherFile_ChangedCreatedOrRenamed(object sender, FileSystemEventArgs e)
     {
+        bool changed;
         lock (reloadTimerLock)
         {
-            if (fileWatcher != null &&
-                string.Compare(e.FullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0)
-            {
-                RaiseChanged();
-            }
+            changed = fileWatcher != null &&
+                string.Compare(e.FullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0;
+        }
+
+        if (changed)
+        {
+            RaiseChanged();
         }
     }
 
