@@ -5,19 +5,16 @@ using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.DayStartShifting;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
     public partial class GoogleCalendarImporter
     {
         private readonly GoogleCalendarService _googleCalendarService;
-        private readonly GlobalAppSettings _globalAppSettings;
 
         public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings) : this(globalAppSettings)
         {
             _googleCalendarService = googleCalendarService;
-            _globalAppSettings = globalAppSettings;
         }
 
         public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
