@@ -1,17 +1,50 @@
-using Google.Apis.Calendar.v3;
-using Google.Apis.Services;
-using Google.Apis.Calendar.v3.Data;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
 {
     public partial class GoogleCalendarDayViewLoader : IDayViewLoader
     {
-        public void Load(int date)
+        private readonly ITimelineEntityFactory _timelineEntityFactory;
+        private readonly GoogleCalendarImporter _googleCalendarImporter;
+
+        public GoogleCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, GoogleCalendarImporter googleCalendarImporter)
         {
+            _timelineEntityFactory = timelineEntityFactory;
+            _googleCalendarImporter = googleCalendarImporter;
+        }
+
+        public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime, Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+        {
+            ThreadHelper.QueueUserWorkItem(() =>
+            {
+                try
+                {
+                    foreach (var timeline in timelinesWithTimestamps.Keys)
+                    {
+                        try
+                        {                           
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => new DayViewLoadResult(_googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)t).TimelineKey, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)t).CalendarsToShow, fromLocalTime, toLocalTime), new Folder[0], null)), null);
+                        }
+                        catch (Exception e)
+                        {
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => (DayViewLoadResult)null), e);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null), e);
+                }
+            });
         }
     }
 }
