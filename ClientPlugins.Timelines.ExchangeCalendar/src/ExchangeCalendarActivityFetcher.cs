@@ -17,15 +17,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 	{
 		private readonly ITimelineEntityFactory timelineEntityFactory;
 		private readonly Office365Credentials credentials;
-		private readonly Office365CalendarService office365CalenderService;
+		private readonly Office365CalendarService office365CalendarService;
 		private readonly IPE iIpe;
 		private readonly GlobalAppSettings globalAppSettings;
 
-		public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+		public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE iIpe, GlobalAppSettings globalAppSettings)
 		{
 			this.timelineEntityFactory = timelineEntityFactory;
 			this.credentials = credentials;
-			this.office365CalenderService = office365CalenderService;
+			this.office365CalendarService = office365CalendarService;
 			this.iIpe = iIpe;
 			this.globalAppSettings = globalAppSettings;
 		}
@@ -39,38 +39,38 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				yield break;
 			}
 			DayStartShift dayStartShift = globalAppSettings.GetDayStartShift();
-			TimeSpan item = dayStartShift.timeOfDay;
-			DateTime value = startDate.AsStartDateTime(item);
-			var end = (endDate + 1).AsStartDateTime(item);
-			var list = new List<Office365CalendarItem>(office365CalenderService.GetCalendarItems(value, end, exchangeCalendarTimeline).Result);
-			DateTime t = DateTime.MinValue;
+			TimeSpan dayStartTime = dayStartShift.timeOfDay;
+			DateTime start = startDate.AsStartDateTime(dayStartTime);
+			var end = (endDate + 1).AsStartDateTime(dayStartTime);
+			var list = new List<Office365CalendarItem>(office365CalendarService.GetCalendarItems(start, end, exchangeCalendarTimeline).Result);
+			DateTime lastEnd = DateTime.MinValue;
 			Group group = null;
 			Activity activity = null;
-			foreach (Office365CalendarItem item2 in list)
+			foreach (Office365CalendarItem calendarItem in list)
 			{
-				DateTime dateTime = TimeHelper.ConvertLocalToDb(item2.Start);
-				double num = (item2.End - item2.Start).TotalDays;
-				if (group == null || dateTime >= group.StartTime.AddDays(1.0))
+				DateTime itemStart = TimeHelper.ConvertLocalToDb(calendarItem.Start);
+				double days = (calendarItem.End - calendarItem.Start).TotalDays;
+				if (group == null || itemStart >= group.StartTime.AddDays(1.0))
 				{
 					if (activity != null) yield return activity;
 					if (group != null) yield return group;
 					activity = null;
 					group = timelineEntityFactory.Create<Group>(timeline);
-					group.StartTime = Activity.IncludeShiftDelta(dateTime.Date, dayStartShift);
+					group.StartTime = Activity.IncludeShiftDelta(itemStart.Date, dayStartShift);
 					group.First = true;
 					group.ColorTag = Group.Colors.Pink.ToString();
-					if (!item2.IsTransparent)
+					if (!calendarItem.IsTransparent)
 					{
-						group.Description = item2.Subject;
+						group.Description = calendarItem.Subject;
 					}
-					if (exchangeCalendarTimeline.ReportAllocated && item2.IsAllDayEvent)
+					if (exchangeCalendarTimeline.ReportAllocated && calendarItem.IsAllDayEvent)
 					{
 						activity = timelineEntityFactory.Create<Activity>(timeline);
-						activity.StartTime = dateTime;
-						activity.EndTime = dateTime.AddDays(num);
-						if (!item2.IsTransparent)
+						activity.StartTime = itemStart;
+						activity.EndTime = itemStart.AddDays(days);
+						if (!calendarItem.IsTransparent)
 						{
-							activity.Description = item2.Subject;
+							activity.Description = calendarItem.Subject;
 						}
 						if (globalAppSettings.IsPluginDebuggingEnabled)
 						{
@@ -83,63 +83,63 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				}
 				else
 				{
-					if (!(item2.End > t))
+					if (!(calendarItem.End > lastEnd))
 					{
 						continue;
 					}
-					if (item2.End <= group.StartTime.AddDays(1.0))
+					if (calendarItem.End <= group.StartTime.AddDays(1.0))
 					{
 						if (activity != null) yield return activity;
 						activity = timelineEntityFactory.Create<Activity>(timeline);
-						activity.StartTime = t;
-						activity.EndTime = item2.End;
-						if (!item2.IsTransparent)
+						activity.StartTime = lastEnd;
+						activity.EndTime = calendarItem.End;
+						if (!calendarItem.IsTransparent)
 						{
-							activity.Description = item2.Subject;
+							activity.Description = calendarItem.Subject;
 						}
 						if (globalAppSettings.IsPluginDebuggingEnabled)
 						{
-							TagSet set2 = TagSet.FromWords(activity.Words);
-							set2.Add("deb:active_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
-							set2.Add("deb:alloc_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
-							activity.Words = set2.ToString();
+							TagSet set = TagSet.FromWords(activity.Words);
+							set.Add("deb:active_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+							set.Add("deb:alloc_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+							activity.Words = set.ToString();
 						}
 					}
-					if (!(dateTime < group.StartTime.AddDays(1.0)))
+					if (!(itemStart < group.StartTime.AddDays(1.0)))
 					{
 						continue;
 					}
-					Group group2 = timelineEntityFactory.Create<Group>(timeline);
-					group2.StartTime = Activity.IncludeShiftDelta(dateTime.Date, dayStartShift);
-					group2.ColorTag = Group.Colors.Pink.ToString();
-					if (!item2.IsTransparent)
+					Group nextGroup = timelineEntityFactory.Create<Group>(timeline);
+					nextGroup.StartTime = Activity.IncludeShiftDelta(itemStart.Date, dayStartShift);
+					nextGroup.ColorTag = Group.Colors.Pink.ToString();
+					if (!calendarItem.IsTransparent)
 					{
-						group2.Description = item2.Subject;
+						nextGroup.Description = calendarItem.Subject;
 					}
-					if (item2.End > group2.StartTime.AddDays(1.0))
+					if (calendarItem.End > nextGroup.StartTime.AddDays(1.0))
 					{
 						yield return group;
-						group = group2;
-						if (exchangeCalendarTimeline.ReportAllocated && item2.IsAllDayEvent)
+						group = nextGroup;
+						if (exchangeCalendarTimeline.ReportAllocated && calendarItem.IsAllDayEvent)
 						{
 							activity = timelineEntityFactory.Create<Activity>(timeline);
-							activity.StartTime = group2.StartTime.AddDays(1.0);
-							activity.EndTime = dateTime.AddDays(num);
-							if (!item2.IsTransparent)
+							activity.StartTime = nextGroup.StartTime.AddDays(1.0);
+							activity.EndTime = itemStart.AddDays(days);
+							if (!calendarItem.IsTransparent)
 							{
-								activity.Description = item2.Subject;
+								activity.Description = calendarItem.Subject;
 							}
 							if (globalAppSettings.IsPluginDebuggingEnabled)
 							{
-								TagSet set3 = TagSet.FromWords(activity.Words);
-								set3.Add("deb:active_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
-								set3.Add("deb:alloc_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
-								activity.Words = set3.ToString();
+								TagSet set = TagSet.FromWords(activity.Words);
+								set.Add("deb:active_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+								set.Add("deb:alloc_duration:" + (activity.EndTime - activity.StartTime).TotalMinutes);
+								activity.Words = set.ToString();
 							}
 						}
 					}
 				}
-				t = item2.End;
+				lastEnd = calendarItem.End;
 			}
 			if (activity != null) yield return activity;
 			if (group != null) yield return group;

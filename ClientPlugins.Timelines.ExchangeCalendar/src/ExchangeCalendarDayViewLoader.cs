@@ -19,15 +19,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 	{
 		private readonly ITimelineEntityFactory timelineEntityFactory;
 		private readonly Office365Credentials credentials;
-		private readonly Office365CalendarService office365CalenderService;
+		private readonly Office365CalendarService office365CalendarService;
 		private readonly IPE iIpe;
 		private readonly GlobalAppSettings globalAppSettings;
 
-		public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+		public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE iIpe, GlobalAppSettings globalAppSettings)
 		{
 			this.timelineEntityFactory = timelineEntityFactory;
 			this.credentials = credentials;
-			this.office365CalenderService = office365CalenderService;
+			this.office365CalendarService = office365CalendarService;
 			this.iIpe = iIpe;
 			this.globalAppSettings = globalAppSettings;
 		}
@@ -50,7 +50,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 					var source = timelinesWithTimestamps.Keys.ToDictionary((Timeline timeline) => timeline, delegate(Timeline timeline)
 					{
 						ExchangeCalendarTimeline exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
-						IEnumerable<Office365CalendarItem> calendarItems = office365CalenderService.GetCalendarItems(fromLocalTime, toLocalTime, exchangeCalendarTimeline).Result;
+						IEnumerable<Office365CalendarItem> calendarItems = office365CalendarService.GetCalendarItems(fromLocalTime, toLocalTime, exchangeCalendarTimeline).Result;
 						Group group = timelineEntityFactory.Create<Group>(timeline);
 						List<Activity> list = new List<Activity>();
 						foreach (Office365CalendarItem item in calendarItems)
@@ -71,15 +71,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 								list.Add(activity);
 							}
 						}
-						Activity[] array = list.ToArray();
-						Folder[] subFolders = new Folder[0];
-						return new DayViewLoadResult(array, subFolders, null);
+						return new DayViewLoadResult(list.ToArray(), new Folder[0], null);
 					});
 					onLoadComplete(source, null);
 				}
-				catch (Exception obj)
+				catch (Exception ex)
 				{
-					onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), obj);
+					onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), ex);
 				}
 			});
 		}

@@ -12,15 +12,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar;
 
 public static class ExchangeCalendarImporter
 {
-	public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalenderService, Func<string, string> decryptPassword, TimeSpan dayStartShift)
+	public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalendarService, Func<string, string> decryptPassword, TimeSpan dayStartShift)
 	{
-		if (timeline.Properties.TryGetValue("Login", out object value) && timeline.Properties.TryGetValue("EncryptedPassword", out object value2))
+		if (timeline.Properties.TryGetValue("Login", out object login) && timeline.Properties.TryGetValue("EncryptedPassword", out object encryptedPassword))
 		{
-			return GetActivities(getNewActivity, getNewGroup, ExchangeCalendarService.GetCalendarItems((string)value, decryptPassword((string)value2), from, to).ToArray(), from, to, dayStartShift);
+			return GetActivities(getNewActivity, getNewGroup, ExchangeCalendarService.GetCalendarItems((string)login, decryptPassword((string)encryptedPassword), from, to).ToArray(), from, to, dayStartShift);
 		}
 		if (timeline.AccessToken != null)
 		{
-			Office365CalendarItem[] calendarItems = office365CalenderService.GetCalendarItems(from, to, timeline).Result;
+			Office365CalendarItem[] calendarItems = office365CalendarService.GetCalendarItems(from, to, timeline).Result;
 			return GetActivities(getNewActivity, getNewGroup, calendarItems, from, to, dayStartShift);
 		}
 		throw new Exception("The timeline wasn't authenticated yet. Please go to the settings and authenticate it manually.");
@@ -34,9 +34,9 @@ public static class ExchangeCalendarImporter
 		group.SourceId = "Exchange Calendar";
 		group.DisplayName = "Exchange Calendar";
 		group.DisplayKey = group.DisplayName;
-		for (int num = 0; num < calendarItems.Length; num++)
+		for (int index = 0; index < calendarItems.Length; index++)
 		{
-			Office365CalendarItem item = calendarItems[num];
+			Office365CalendarItem item = calendarItems[index];
 			if (item.isAllDay)
 			{
 				var startTime = item.start.dateTime;
@@ -47,19 +47,19 @@ public static class ExchangeCalendarImporter
 			}
 			var newActivity = getNewActivity();
 			newActivity.SourceId = item.id;
-			newActivity.DisplayName = item.subject + ((!string.IsNullOrEmpty(item.location.displayName)) ? (" (" + item.location.displayName + ")") : "") + ((item.categories != null && item.categories.Count > 0) ? (" (Category: " + string.Join(", ", (IEnumerable<object>)item.categories) + ")") : "");
+			newActivity.DisplayName = item.subject + ((!string.IsNullOrEmpty(item.location.displayName)) ? (" (" + item.location.displayName + ")") : "") + ((item.categories != null && item.categories.Count > 0) ? (" (Category: " + string.Join(", ", item.categories) + ")") : "");
 			newActivity.AdditionalData = item.subject;
 			newActivity.Group = group;
 			if (!item.isAllDay)
 			{
-				newActivity.StartTime = (from > item.start.dateTime.ToLocalTime()) ? ((DateTimeOffset)from) : ((DateTimeOffset)item.start.dateTime.ToLocalTime());
-				newActivity.EndTime = ((to < item.end.dateTime.ToLocalTime()) ? ((DateTimeOffset)to) : ((DateTimeOffset)item.end.dateTime.ToLocalTime()));
+				newActivity.StartTime = (from > item.start.dateTime.ToLocalTime()) ? from : item.start.dateTime.ToLocalTime();
+				newActivity.EndTime = (to < item.end.dateTime.ToLocalTime()) ? to : item.end.dateTime.ToLocalTime();
 			}
 			else
 			{
-				newActivity.StartTime = (DateTimeOffset)from;
+				newActivity.StartTime = from;
 				newActivity.IsActive = false;
-				newActivity.EndTime = (DateTimeOffset)to;
+				newActivity.EndTime = to;
 			}
 			list.Add(newActivity);
 		}
@@ -74,9 +74,9 @@ public static class ExchangeCalendarImporter
 		group.SourceId = "Exchange Calendar";
 		group.DisplayName = "Exchange Calendar";
 		group.DisplayKey = group.DisplayName;
-		for (int num = 0; num < calendarItems.Length; num++)
+		for (int index = 0; index < calendarItems.Length; index++)
 		{
-			CalendarItemType item = calendarItems[num];
+			CalendarItemType item = calendarItems[index];
 			if (item.IsAllDayEvent)
 			{
 				var localTime = item.Start.ToLocalTime();
@@ -92,14 +92,14 @@ public static class ExchangeCalendarImporter
 			newActivity.Group = group;
 			if (!item.IsAllDayEvent)
 			{
-				newActivity.StartTime = (from > item.Start.ToLocalTime()) ? ((DateTimeOffset)from) : ((DateTimeOffset)item.Start.ToLocalTime());
-				newActivity.EndTime = ((to < item.End.ToLocalTime()) ? ((DateTimeOffset)to) : ((DateTimeOffset)item.End.ToLocalTime()));
+				newActivity.StartTime = (from > item.Start.ToLocalTime()) ? from : item.Start.ToLocalTime();
+				newActivity.EndTime = (to < item.End.ToLocalTime()) ? to : item.End.ToLocalTime();
 			}
 			else
 			{
-				newActivity.StartTime = (DateTimeOffset)from;
+				newActivity.StartTime = from;
 				newActivity.IsActive = false;
-				newActivity.EndTime = (DateTimeOffset)to;
+				newActivity.EndTime = to;
 			}
 			list.Add(newActivity);
 		}

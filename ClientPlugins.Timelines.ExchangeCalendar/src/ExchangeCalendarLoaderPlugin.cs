@@ -28,17 +28,16 @@ public class ExchangeCalendarLoaderPlugin
 		serviceRegistry.RegisterInstance<Office365CalendarService>();
 		var exchangeCalendarDayViewLoader = objectBuilder.Build<ExchangeCalendarDayViewLoader>();
 		serviceRegistry.RegisterInstance<Office365Credentials>();
-		var translator2 = _translator;
 		serviceRegistry.RegisterInstance<Office365Authentication>();
-		var value = new TimelineType(pluginContext.Spec, "ManicTime/ExchangeCalendar", () => _translator.GetTranslation(NameKey))
+		var timelineType = new TimelineType(pluginContext.Spec, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => _translator.GetTranslation(NameKey))
 			.WithAllowMultipleInstances(true);
-		timelineTypeRegistry.RegisterTimeline(value);
-		timelineTypeRegistry.RegisterTimelineFactory("ManicTime/ExchangeCalendar", () => new ExchangeCalendarTimeline(value, "ManicTime/ExchangeCalendar", "ManicTime/ExchangeCalendar", (Timeline a) => a.TimelineType.GetDefaultDisplayName()));
-		timelineTypeRegistry.RegisterTimelineEntityFactory("ManicTime/ExchangeCalendar", () => new SingleGroupActivity());
-		sourceTypeRegistry.RegisterSourceType(new SourceType("ManicTime/ExchangeCalendar", () => _translator.GetTranslation(NameKey), -1).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("ClientPlugins.Timelines.ExchangeCalendar;component/Icons/Exchange32x32.ico")
-			.WithGetDescription(() => translator2.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Description")));
-		sourceTypeRegistry.RegisterDayViewLoader("ManicTime/ExchangeCalendar", exchangeCalendarDayViewLoader);
-		sourceTypeRegistry.RegisterAddTimelineViewModelFactory("ManicTime/ExchangeCalendar", serviceLocator.GetInstance<AddExchangeCalendarSourceTimelineViewModel>);
-		sourceTypeRegistry.RegisterActivityFetcher("ManicTime/ExchangeCalendar", objectBuilder.Build<ExchangeCalendarActivityFetcher>());
+		timelineTypeRegistry.RegisterTimeline(timelineType);
+		timelineTypeRegistry.RegisterTimelineFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new ExchangeCalendarTimeline(timelineType, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, (Timeline a) => a.TimelineType.GetDefaultDisplayName()));
+		timelineTypeRegistry.RegisterTimelineEntityFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new SingleGroupActivity());
+		sourceTypeRegistry.RegisterSourceType(new SourceType(ExchangeCalendarLoaderPluginConstants.SourceTypeName, () => _translator.GetTranslation(NameKey), -1).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("ClientPlugins.Timelines.ExchangeCalendar;component/Icons/Exchange32x32.ico")
+			.WithGetDescription(() => _translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Description")));
+		sourceTypeRegistry.RegisterDayViewLoader(ExchangeCalendarLoaderPluginConstants.SourceTypeName, exchangeCalendarDayViewLoader);
+		sourceTypeRegistry.RegisterAddTimelineViewModelFactory(ExchangeCalendarLoaderPluginConstants.SourceTypeName, serviceLocator.GetInstance<AddExchangeCalendarSourceTimelineViewModel>);
+		sourceTypeRegistry.RegisterActivityFetcher(ExchangeCalendarLoaderPluginConstants.SourceTypeName, objectBuilder.Build<ExchangeCalendarActivityFetcher>());
 	}
 }

@@ -26,7 +26,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Authentication auth;
         private readonly Office365Credentials credentials;
-        private readonly Office365CalendarService office365CalenderService;
+        private readonly Office365CalendarService office365CalendarService;
         private readonly IPE iIpe;
         private readonly GlobalAppSettings globalAppSettings;
         private bool isEditing;
@@ -110,14 +110,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
         public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory,
             ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials,
-            Office365Authentication authentication, Office365CalendarService office365CalenderService,
+            Office365Authentication authentication, Office365CalendarService office365CalendarService,
             IPE iIpe, GlobalAppSettings globalAppSettings)
         {
             this.timelineFactory = timelineFactory;
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
             this.auth = authentication;
-            this.office365CalenderService = office365CalenderService;
+            this.office365CalendarService = office365CalendarService;
             this.iIpe = iIpe;
             this.globalAppSettings = globalAppSettings;
 
@@ -136,7 +136,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         public override void OnViewLoaded(bool isReloaded)
         {
             base.OnViewLoaded(isReloaded);
-            if (this.State.EditedTimeline != (Timeline)null)
+            if (this.State.EditedTimeline != null)
             {
                 Title = !string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName)
                     ? this.State.EditedTimeline.DisplayName
@@ -158,7 +158,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 Error = null;
                 ConnectionStatusVisible = false;
                 await auth.RefreshTokenSilentlyAsync(isEditing == false).ConfigureAwait(false);
-                var oofs = await office365CalenderService
+                await office365CalendarService
                     .GetCalendarItems(Clock.Now().Date, Clock.Now().Date);
                 IsAuthSuccess = true;
             }
