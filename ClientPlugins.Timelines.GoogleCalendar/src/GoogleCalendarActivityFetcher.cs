@@ -44,13 +44,13 @@ public class GoogleCalendarActivityFetcher : IActivityFetcher
         var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
 
         for (var dayStart = endDate; dayStart >= startDate; dayStart--)
-            foreach (var calenderEvent in
+            foreach (var activity in
                      googleCalendarImporter.GetEvents(googleCalendarTimeline.TimelineKey,
                              () => timelineEntityFactory.Create<Group>(timeline),
                              () => timelineEntityFactory.Create<Activity>(timeline),
                              googleCalendarTimeline.CalendarsToShow,
                              dayStart.AsStartDateTime((TimeSpan)dayStartShift), (dayStart + 1).AsStartDateTime((TimeSpan)dayStartShift))
                          .OrderByDescending(a => a.EndTime))
-                yield return calenderEvent;
+                yield return activity;
     }
 }

@@ -20,14 +20,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
         {
             return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
-                .SelectMany(a =>
+                .SelectMany(calendarGroup =>
                 {
                     var group = createGroup();
-                    group.DisplayName = a.Title;
+                    group.DisplayName = calendarGroup.Title;
                     group.DisplayKey = group.DisplayName;
-                    group.Color = a.Color;
-                    group.SourceId = a.Id;
-                    return a.CalendarEvents.Where(a => !a.IsAllDay && a.StartTime < to && a.EndTime > from).Select(calendarEvent =>
+                    group.Color = calendarGroup.Color;
+                    group.SourceId = calendarGroup.Id;
+                    return calendarGroup.CalendarEvents.Where(calendarEvent => !calendarEvent.IsAllDay && calendarEvent.StartTime < to && calendarEvent.EndTime > from).Select(calendarEvent =>
                         {
                             var activity = createActivity();
                             activity.SourceId = calendarEvent.Id;

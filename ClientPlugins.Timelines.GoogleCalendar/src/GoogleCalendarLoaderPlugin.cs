@@ -36,7 +36,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
             var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
 
-            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation("ManicTime.Plugin.GoogleCalendar.Name"), 1)
+            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(NameTranslationKey), 1)
                 .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
                 .WithIcon32Path("GoogleCalendar32.png")
                 .WithGetDescription(() => translator.GetTranslation("Wizard.GoogleCalendar.AddTimelineDescription")));

@@ -55,7 +55,7 @@ public class Plugin : IClientTimelinePlugin
     void TimelineRemoved(object sender, EventArgs e)
     {
         var timeline = (Timeline)sender;
-        if (!(timeline.PluginKey == GoogleCalendarTimeline.PluginKey))
+        if (timeline.PluginKey != GoogleCalendarTimeline.PluginKey)
             return;
 
         new GoogleCalendarTimelineFactory(null).RemoveSettings(timeline);

@@ -8,7 +8,7 @@ public class RequiredValidationRule : ValidationRule
 	public override ValidationResult Validate(object value, CultureInfo cultureInfo)
 	{
 		ValidationResult result = new ValidationResult(isValid: true, null);
-		while (value == null)
+		if (value == null)
 		{
 			value = string.Empty;
 		}
