@@ -7,9 +7,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 {
     public class OutlookCalendarTimeline : Timeline
     {
-        public List<Timelines.OutlookCalendar.OutlookCalendar> OutlookCalendars
+        public List<OutlookCalendar> OutlookCalendars
         {
-            get => GetPropertyValueOrDefault<List<Timelines.OutlookCalendar.OutlookCalendar>>(nameof(OutlookCalendars)) ?? (OutlookCalendars = new List<Timelines.OutlookCalendar.OutlookCalendar>())!;
+            get => GetPropertyValueOrDefault<List<OutlookCalendar>>(nameof(OutlookCalendars)) ?? (OutlookCalendars = new List<OutlookCalendar>())!;
             set => Properties[nameof(OutlookCalendars)] = value;
         }
 

@@ -21,7 +21,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// This method reads outlook calendar events 
         /// </summary>
         public static Activity[] GetEvents(
-            List<Timelines.OutlookCalendar.OutlookCalendar> outlookCalendars,
+            List<OutlookCalendar> outlookCalendars,
             bool useCategories,
             Func<Group> getNewGroup,
             Func<Activity> getNewActivity,
@@ -70,12 +70,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     {
                         foreach (var outlookCategory in allGroups)
                         {
-                            var g = getNewGroup();
-                            g.DisplayName = outlookCategory!.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, outlookCategory, Array.Empty<object>()).ToString();
-                            g.DisplayKey = g.DisplayName;
-                            g.Color = OutlookGroups.MapOutlookColorToColor((int)outlookCategory.GetType().InvokeMember("Color", System.Reflection.BindingFlags.GetProperty, null, outlookCategory, Array.Empty<object>())!);
-                            g.SourceId = g.DisplayName;
-                            calendarGroups.Add(g);
+                            var group = getNewGroup();
+                            group.DisplayName = outlookCategory!.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, outlookCategory, Array.Empty<object>()).ToString();
+                            group.DisplayKey = group.DisplayName;
+                            group.Color = OutlookGroups.MapOutlookColorToColor((int)outlookCategory.GetType().InvokeMember("Color", System.Reflection.BindingFlags.GetProperty, null, outlookCategory, Array.Empty<object>())!);
+                            group.SourceId = group.DisplayName;
+                            calendarGroups.Add(group);
                         }
 
                         Marshal.ReleaseComObject(allGroups);
@@ -110,7 +110,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     object restrictItems = calItems.GetType().InvokeMember("Restrict", System.Reflection.BindingFlags.InvokeMethod, null, calItems, new object[] { filter });
                     object item = restrictItems!.GetType().InvokeMember("GetFirst", System.Reflection.BindingFlags.InvokeMethod, null, restrictItems, null);
 
-                    var allDayGroups = new Dictionary<string, Group>();
+                    var subjectGroups = new Dictionary<string, Group>();
 
                     while (item != null)
                     {
@@ -138,19 +138,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             }
                             else
                             {
-                                var category = subject;
-
-                                if (!allDayGroups.ContainsKey(category.ToLower()))
+                                if (!subjectGroups.ContainsKey(subject.ToLower()))
                                 {
-                                    var g = getNewGroup();
-                                    g.DisplayName = category;
-                                    g.DisplayKey = g.DisplayName;
-                                    g.Color = RandomColorGenerator.GetRandomColor(category);
-                                    g.SourceId = category;
-                                    allDayGroups.Add(category.ToLower(), g);
+                                    var group = getNewGroup();
+                                    group.DisplayName = subject;
+                                    group.DisplayKey = group.DisplayName;
+                                    group.Color = RandomColorGenerator.GetRandomColor(subject);
+                                    group.SourceId = subject;
+                                    subjectGroups.Add(subject.ToLower(), group);
                                 }
 
-                                activity.Group = allDayGroups[category.ToLower()];
+                                activity.Group = subjectGroups[subject.ToLower()];
                             }
 
                             activity.AdditionalData = string.IsNullOrEmpty(busyStatus) && string.IsNullOrEmpty(description)
@@ -202,7 +200,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// <summary>
         /// This method returns all the available calendars on the user's computer
         /// </summary>
-        public static List<Timelines.OutlookCalendar.OutlookCalendarFolder> GetAllCalendarFolders()
+        public static List<OutlookCalendarFolder> GetAllCalendarFolders()
         {
             dynamic outlookApp = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
             try
@@ -210,7 +208,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 dynamic nameSpace = outlookApp!.GetNamespace("MAPI");
                 dynamic folders = nameSpace.Folders;
 
-                var calendarFolders = new List<Timelines.OutlookCalendar.OutlookCalendarFolder>();
+                var calendarFolders = new List<OutlookCalendarFolder>();
                 GetCalendarFolder(calendarFolders, "", folders, 0);
 
                 Marshal.ReleaseComObject(nameSpace);
@@ -227,7 +225,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             }
         }
 
-        private static void GetCalendarFolder(List<Timelines.OutlookCalendar.OutlookCalendarFolder> calendarFolders, string prefix, dynamic folders, int level)
+        private static void GetCalendarFolder(List<OutlookCalendarFolder> calendarFolders, string prefix, dynamic folders, int level)
         {
             var folder = folders.GetFirst();
             while (folder != null)
@@ -241,7 +239,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         var name = folder.Name;
                         var id = folder.EntryID;
 
-                        calendarFolders.Add(new Timelines.OutlookCalendar.OutlookCalendarFolder
+                        calendarFolders.Add(new OutlookCalendarFolder
                         {
                             Name = string.IsNullOrEmpty(prefix) ? name.ToString() : prefix + " â\x80º " + (name == null ? null : name.ToString()),
                             Id = id.ToString()

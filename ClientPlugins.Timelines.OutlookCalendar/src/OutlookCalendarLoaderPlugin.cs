@@ -32,19 +32,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         {
             this.translator = translator;
 
-            const string sourceTypeName = SourceTypeName;
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(NameTranslationKey)).WithAllowMultipleInstances(false);
+            timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(TimelineTypeName, () => new OutlookCalendarTimeline(timelineType, TimelineTypeName, TimelineTypeName, timeline => timeline.TimelineType.GetDefaultDisplayName()));
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity());
 
-            var timelineType = new TimelineType(pluginContext.Spec, sourceTypeName, () => translator.GetTranslation(NameTranslationKey)).WithAllowMultipleInstances(false);
-            timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(sourceTypeName, () => new OutlookCalendarTimeline(timelineType, sourceTypeName, "ManicTime/OutlookCalendar", timeline => timeline.TimelineType.GetDefaultDisplayName()));
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(sourceTypeName, () => new SingleGroupActivity());
+            sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(SourceTypeName), 75).WithHelpTopic(WebTopics.HelpAddOutlookTimeline).WithIcon32Path("Images/Icon32.png").WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.OutlookCalendar.Description")));
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(SourceTypeName, serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
 
-            sourceTypeRegistry.RegisterSourceType(new SourceType(sourceTypeName, () => translator.GetTranslation(sourceTypeName), 75).WithHelpTopic(WebTopics.HelpAddOutlookTimeline).WithIcon32Path("Images/Icon32.png").WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.OutlookCalendar.Description")));
-            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(sourceTypeName, serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
-
-            sourceTypeRegistry.RegisterActivityFetcher(sourceTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
+            sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
 
             var dayViewLoader = objectBuilder.Build<OutlookCalendarDayViewLoader>();
-            sourceTypeRegistry.RegisterDayViewLoader(sourceTypeName, dayViewLoader);
+            sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, dayViewLoader);
 
             timelineTypeRegistry.RegisterTimeline(timelineType);
         }

@@ -143,14 +143,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             OnPropertyChanged(nameof(MultipleCalendars));
         }
 
-        public override Task<bool> CanMoveToNextPage() => Task.Run(new Func<bool>(ValidateOnDispatcher));
+        public override Task<bool> CanMoveToNextPage() => Task.Run(ValidateOnDispatcher);
 
-        private bool ValidateOnDispatcher() => Application.Current.Dispatcher.Invoke(new Func<bool>(ValidateAndSave));
+        private bool ValidateOnDispatcher() => Application.Current.Dispatcher.Invoke(ValidateAndSave);
 
         private bool ValidateAndSave()
         {
-            int interval;
-            if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out interval))
+            if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
                 UpdateInterval = "30";
             if (WizardOk())
                 return true;
@@ -160,9 +159,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         private int GetCalendarColor(string id)
         {
-            OutlookCalendar outlookCalendar1 = State.EditedTimeline != null ? (State.EditedTimeline as OutlookCalendarTimeline).OutlookCalendars.SingleOrDefault(a => a.OutlookCalendarId == id) : null;
-            if (outlookCalendar1 != null)
-                return outlookCalendar1.Color;
+            OutlookCalendar outlookCalendar = State.EditedTimeline != null ? (State.EditedTimeline as OutlookCalendarTimeline).OutlookCalendars.SingleOrDefault(a => a.OutlookCalendarId == id) : null;
+            if (outlookCalendar != null)
+                return outlookCalendar.Color;
             return ColorHelper.RgbValuesToColor(220, 49, 141);
         }
 
@@ -172,12 +171,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 OutlookCalendarTimeline calendarTimeline;
 
-                List<OutlookCalendar> list = OutlookCalendars.Where(a => a.IsChecked).Select(new Func<OutlookCalendarModelItem, OutlookCalendar>(a => new OutlookCalendar()
+                List<OutlookCalendar> list = OutlookCalendars.Where(a => a.IsChecked).Select(a => new OutlookCalendar()
                 {
                     Name = a.OutlookCalendarFolder.Name,
                     OutlookCalendarId = a.OutlookCalendarFolder.Id,
                     Color = GetCalendarColor(a.OutlookCalendarFolder.Id)
-                })) .ToList();
+                }).ToList();
                 if (list.Count == 0)
                     return false;
                 if (State.EditedTimeline == null)
@@ -188,7 +187,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 else
                     calendarTimeline = (OutlookCalendarTimeline)State.EditedTimeline;
                 calendarTimeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["ADD_OUTLOOK_TIMELINE_TITLE"];
-                calendarTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 30.0 : (double)int.Parse(UpdateInterval));
+                calendarTimeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 30.0 : int.Parse(UpdateInterval));
                 calendarTimeline.UseCategories = UseCategories;
                 calendarTimeline.OutlookCalendars = list;
                 calendarTimeline.SourceAddress = "";
@@ -199,11 +198,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     () => m_timelineEntityFactory.Create<Activity>(calendarTimeline),
                     Clock.Now().Date,
                     Clock.Now().AddDays(1).Date,
-                    (TimeSpan)_globalAppSettings.GetSnapshot(null, false).GetDayStartShift());
+                    (TimeSpan)_globalAppSettings.GetSnapshot().GetDayStartShift());
                 if (State.EditedTimeline == null)
-                    State.AddTimeline((Timeline)calendarTimeline);
+                    State.AddTimeline(calendarTimeline);
                 else
-                    State.UpdateTimeline((Timeline)calendarTimeline);
+                    State.UpdateTimeline(calendarTimeline);
             }
             catch (Exception ex)
             {
