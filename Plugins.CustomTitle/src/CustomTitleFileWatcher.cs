@@ -6,7 +6,7 @@ namespace Plugins.CustomTitle;
 
 public class CustomTitleFileWatcher
 {
-    private readonly object reloadTimerLock = new object();
+    private readonly object watcherLock = new object();
 
     public event EventHandler Changed = delegate { };
 
@@ -28,7 +28,7 @@ public class CustomTitleFileWatcher
 
     public void Start()
     {
-        lock (reloadTimerLock)
+        lock (watcherLock)
         {
             try
             {
@@ -54,7 +54,7 @@ public class CustomTitleFileWatcher
 
     public void Stop()
     {
-        lock (reloadTimerLock)
+        lock (watcherLock)
         {
             if (fileWatcher != null)
             {
@@ -80,7 +80,7 @@ public class CustomTitleFileWatcher
     void watcherFile_ChangedCreatedOrRenamed(object sender, FileSystemEventArgs e)
     {
         bool changed;
-        lock (reloadTimerLock)
+        lock (watcherLock)
         {
             changed = fileWatcher != null &&
                 string.Compare(e.FullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0;
@@ -95,9 +95,9 @@ public class CustomTitleFileWatcher
     void watcherFolder_Renamed(object sender, RenamedEventArgs e)
     {
         if ((string.Compare(e.OldFullPath, folderPath, StringComparison.OrdinalIgnoreCase) == 0 &&
-             System.IO.File.Exists(Path.Combine(e.FullPath, fileName))) ||
+             File.Exists(Path.Combine(e.FullPath, fileName))) ||
             (string.Compare(e.FullPath, folderPath, StringComparison.OrdinalIgnoreCase) == 0 &&
-             System.IO.File.Exists(Path.Combine(e.FullPath, fileName))) ||
+             File.Exists(Path.Combine(e.FullPath, fileName))) ||
             string.Compare(e.OldFullPath, filePath, StringComparison.OrdinalIgnoreCase) == 0)
         {
             RaiseChanged();
