@@ -19,7 +19,7 @@ namespace Plugins.Socket
                     break;
 
                 default:
-                    DocumentSocketServer.DocumentCacheById[(int)document.ProcessId] = document;
+                    DocumentSocketServer.DocumentCacheById[document.ProcessId] = document;
                     break;
             }
         }
